@@ -1,0 +1,20 @@
+using System;
+
+namespace InfraTools
+{
+    class LevelFormParameters
+    {
+        private string filename = null;
+        public string Filename
+        {
+            set { filename = value.EndsWith(".dat") ? value : value + ".dat"; }
+            get { return filename; }
+        }
+
+        public string Description;
+        public bool SkipOff;
+        public bool SkipModels;
+        public bool SkipDgnlibs;
+
+    }
+}
