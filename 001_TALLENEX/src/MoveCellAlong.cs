@@ -178,15 +178,14 @@ namespace InfraTools
 
                         CalculateParameters(cellElement, selectedCurve);
 
-                        DVector3d tangent;
+                        DVector3d tangent = CurveUtils.GetTangentAtPoint(cellPoint, selectedCurve);
+                        sideOfLine = CurveUtils.GetSideOfLine(cellPoint, tangent, ev.Point);
                         if (railParameters.sideOffset > 0)
                         {
                             double sideOffset = railParameters.sideOffset;
                             sideOffset = (sideOfLine > 0) ? -sideOffset : sideOffset;
                             selectedCurve = selectedCurve.CloneOffsetCurvesXY(sideOffset, 1, 1);
                         }
-                        tangent = CurveUtils.GetTangentAtPoint(cellPoint, selectedCurve);
-                        sideOfLine = CurveUtils.GetSideOfLine(cellPoint, tangent, ev.Point);
 
                         BeginDynamics();
                     }

@@ -41,6 +41,7 @@ namespace InfraTools
         {
             FilePath = filename;
             parameters = param;
+            Description = param.Description;
         }
 
         internal bool Read()
@@ -56,14 +57,15 @@ namespace InfraTools
         internal void UpdateDescription(string newDescription)
         {
             string lines = "";
+            string completeFilePath = FilePath + parameters.Filename;
 
-            if (FilePath == null || !File.Exists(FilePath))
+            if (FilePath == null || !File.Exists(completeFilePath))
             {
                 DgnHelper.ShowMessage(OutputMessagePriority.Error, "Filen finns inte");
             }
             try
             {
-                using (StreamReader sr = new StreamReader(FilePath, Encoding.Default))
+                using (StreamReader sr = new StreamReader(completeFilePath, Encoding.Default))
                 {
                     string text;
                     while ((text = sr.ReadLine()) != null)
@@ -79,7 +81,7 @@ namespace InfraTools
 
                 if (lines.Length > 0)
                 {
-                    File.WriteAllText(FilePath, lines);
+                    File.WriteAllText(completeFilePath, lines);
                     DgnHelper.ShowMessage(OutputMessagePriority.Info, "Beskrivningen uppdaterad");
                 }
             }

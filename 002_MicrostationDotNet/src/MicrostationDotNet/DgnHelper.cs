@@ -728,7 +728,7 @@ namespace Welrelix.MSCommon64
         }
 
 
-        public static Bentley.DgnPlatformNET.Elements.Element CreateCOMCell(string cellName, DPoint3d point, Angle angle)
+        public static Bentley.DgnPlatformNET.Elements.Element CreateCOMCell(string cellName, DPoint3d point, Angle angle = default(Angle))
         {
             Bentley.Interop.MicroStationDGN.CellElement cell = null;
             Bentley.Interop.MicroStationDGN.Point3d origin = new Bentley.Interop.MicroStationDGN.Point3d();
@@ -764,6 +764,20 @@ namespace Welrelix.MSCommon64
                 return null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Put the cell on the level, with color, style and weight ByLevel
+        /// </summary>
+        public static void SetSymbology(ref CellHeaderElement element, LevelHandle level)
+        {
+            ElementPropertiesSetter setter = new ElementPropertiesSetter();
+            setter.SetChangeEntireElement(true);
+            setter.SetLevel((int)level.LevelId);
+            setter.SetColor((uint)SymbologyValue.ColorByLevel);
+            setter.SetLinestyle((int)SymbologyValue.StyleByLevel, null);
+            setter.SetWeight((uint)SymbologyValue.WeightByLevel);
+            setter.Apply(element);
         }
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace Welrelix.MSCommon64
                 UnitDefinition masterUnit = cellInfo.Model.GetModelInfo().GetMasterUnit();
                 this.outputModel.GetModelInfo().GetMasterUnit().GetConversionFactorFrom(out double conversion,
                     masterUnit);
-                DMatrix3d matrix2D = DMatrix3d.Scale(conversion * userScale);
+                DMatrix3d matrix2D = DMatrix3d.Scale(conversion);
                 TransformInfo transform = new TransformInfo(new DTransform3d(matrix2D));
                 foreach (Element element in cellInfo.Model.GetElements())
                 {

@@ -5,6 +5,7 @@ using Bentley.MstnPlatformNET.InteropServices;
 using Bentley.GeometryNET;
 using Bentley.MstnPlatformNET;
 using Bentley.Interop.MicroStationDGN;
+using Element = Bentley.DgnPlatformNET.Elements.Element;
 
 namespace InfraTools
 {

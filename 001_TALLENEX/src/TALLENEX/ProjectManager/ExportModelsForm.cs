@@ -158,6 +158,7 @@ namespace InfraTools
                         modelsCol.Add(tempRef);
 
                     DgnHelper.RunKeyinCommand("model setdefault " + modelName);
+                    if (CheckBox_Unnest.Checked) UnNestAttachments.UnNest("");
 
                     foreach (ModelReference tempRef in modelsCol)
                     {
