@@ -258,7 +258,7 @@ namespace Bentley.GeometryNET
                     best = new CurveLocationDetail { Point = q, ComponentIndex = i, Distance = dist, Fraction = total == 0 ? 0 : along / total };
                 }
             }
-            return best ?? new CurveLocationDetail { Point = pts[0] };
+            return best ?? new CurveLocationDetail { Point = pts[0], Distance = xy ? pts[0].DistanceXY(p) : pts[0].Distance(p) };
         }
 
         public CurveLocationDetail PointAtSignedDistanceFromFraction(double fraction, double distance, bool allowExtension)

@@ -113,7 +113,14 @@ namespace StandInHost
                     StandIn.OnMessage("Okänt kommando: " + line);
                     return false;
                 }
-                keyins[k].Invoke(null, new object[] { line.Substring(k.Length).Trim() });
+                try
+                {
+                    keyins[k].Invoke(null, new object[] { line.Substring(k.Length).Trim() });
+                }
+                catch (TargetInvocationException e)
+                {
+                    StandIn.OnMessage(k + ": " + e.InnerException);
+                }
             }
             Application.DoEvents();
             return true;

@@ -70,7 +70,12 @@ namespace Bentley.MstnPlatformNET.WinForms
 
         public void AttachToToolSettings(AddIn addIn)
         {
-            if (MainWindow != null) Owner = MainWindow;
+            if (MainWindow != null)
+            {
+                Owner = MainWindow;
+                StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+                Location = new System.Drawing.Point(MainWindow.Right, MainWindow.Top);
+            }
             ToolSettings = this;
         }
 

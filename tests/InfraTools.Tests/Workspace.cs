@@ -30,5 +30,31 @@ namespace InfraTools.Tests
         }
 
         public string LastMessage { get { return Host.Messages.LastOrDefault(); } }
+
+        public static Bentley.DgnPlatformNET.DgnModel Model { get { return Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel(); } }
+
+        /// <summary>A control of the tool settings window.</summary>
+        public static T Setting<T>(string name) where T : System.Windows.Forms.Control
+        {
+            return (T)Bentley.MstnPlatformNET.WinForms.Adapter.ToolSettings.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>Origin (master units) and rotation about Z (degrees) of a cell.</summary>
+        public static Tuple<Bentley.GeometryNET.DPoint3d, double> Cell(Bentley.DgnPlatformNET.Elements.Element e)
+        {
+            var cell = (Bentley.DgnPlatformNET.Elements.CellHeaderElement)e;
+            Bentley.GeometryNET.DPoint3d o;
+            Bentley.GeometryNET.DMatrix3d m;
+            cell.GetSnapOrigin(out o);
+            cell.GetOrientation(out m);
+            return Tuple.Create(Welrelix.MSCommon64.DgnHelper.UOR2MU(o), Math.Round(m.GetColumn(0).AngleXY.Degrees, 6));
+        }
+
+        public static void AssertPoint(double x, double y, double z, Bentley.GeometryNET.DPoint3d p)
+        {
+            Xunit.Assert.Equal(x, p.X, 6);
+            Xunit.Assert.Equal(y, p.Y, 6);
+            Xunit.Assert.Equal(z, p.Z, 6);
+        }
     }
 }
