@@ -17,6 +17,7 @@ namespace InfraTools.Tests
             foreach (var f in Directory.GetFiles(samples)) File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
             Environment.SetEnvironmentVariable("MS_CELLLIST", Path.Combine(Dir, "cells.cel"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
+            foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) f.Close();
             Host.Messages.Clear();
             Host.Open(Path.Combine(Dir, design));
             Keyin("mdl load " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InfraTools.dll"));

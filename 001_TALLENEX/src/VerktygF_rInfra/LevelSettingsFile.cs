@@ -170,7 +170,7 @@ namespace InfraTools
                         //Pick first filter as master if none exists
                         section.IsMaster = (Sections.Count == 0) ? true : false;
 
-                        if (section.FileName.Equals("*") || section.FileName.Equals("*.dgn"))
+                        if (section.FileName.Equals("*") || section.FileName.Equals("*.DGN"))
                         {
                             // always put catch-all file section last
                             masterSection = section;
