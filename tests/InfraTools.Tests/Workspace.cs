@@ -16,6 +16,7 @@ namespace InfraTools.Tests
             string samples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples");
             foreach (var f in Directory.GetFiles(samples)) File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
             Environment.SetEnvironmentVariable("MS_CELLLIST", Path.Combine(Dir, "cells.cel"));
+            Environment.SetEnvironmentVariable("MS_DGNLIBLIST", Path.Combine(Dir, "lib.dgnlib"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
             foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) f.Close();
             Host.Messages.Clear();
