@@ -2,7 +2,7 @@
 // as MicroStation does (mdl load: the [AddIn] class through its (IntPtr) constructor, Run, and the
 // key-in table embedded as commands.xml) and runs key-ins.
 //   mono MicroStation.exe <design file> [<key-in script>]
-// Built-in key-ins: mdl load <dll>, xy=x,y[,z] (a data point in master units), reset,
+// Built-in key-ins: mdl load <dll> (a relative path is also looked for beside the host), xy=x,y[,z] (a data point in master units), reset,
 // view <n> (the view that takes the next data points), model setdefault <name>, exit.
 using System;
 using System.Collections.Generic;
@@ -72,6 +72,7 @@ namespace StandInHost
         /// <summary>Loads an add-in: creates its [AddIn] class, calls Run and reads its key-in table.</summary>
         public static void LoadAddIn(string path)
         {
+            if (!File.Exists(path)) path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
             var asm = Assembly.LoadFrom(path);
             var type = asm.GetTypes().First(t => t.GetCustomAttributes(typeof(AddInAttribute), false).Length > 0);
             var addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new object[] { IntPtr.Zero }, null);
