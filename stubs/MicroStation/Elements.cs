@@ -267,7 +267,7 @@ namespace Bentley.DgnPlatformNET
 
     public class RedrawElems
     {
-        /// <summary>What was drawn in dynamics last (no renderer: kept for the host to list).</summary>
+        /// <summary>What was drawn in dynamics last (there is no renderer).</summary>
         internal static readonly List<Element> Drawn = new List<Element>();
         public RedrawElems() { Drawn.Clear(); }
         public void SetDynamicsViewsFromActiveViewSet(Viewport viewport) { }
