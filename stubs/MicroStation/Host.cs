@@ -92,7 +92,6 @@ namespace StandInHost
             line = line.Trim();
             Console.WriteLine("Keyin: " + line);
             string lower = line.ToLowerInvariant();
-            var view = Session.GetActiveViewport();
             if (lower.StartsWith("mdl load ")) LoadAddIn(line.Substring(9).Trim());
             else if (lower.StartsWith("xy="))
             {
@@ -100,9 +99,9 @@ namespace StandInHost
                 double uor = ActiveFile.Uor;
                 var o = ActiveFile.GlobalOrigin;
                 var p = new DPoint3d(n[0] * uor + o.X, n[1] * uor + o.Y, (n.Length > 2 ? n[2] : 0) * uor + o.Z);
-                if (ActiveTool != null) ActiveTool.DataPoint(new DgnButtonEvent { Point = p, Viewport = view });
+                if (ActiveTool != null) ActiveTool.DataPoint(new DgnButtonEvent { Point = p, Viewport = Session.GetActiveViewport() });
             }
-            else if (lower == "reset") { if (ActiveTool != null) ActiveTool.Reset(new DgnButtonEvent { Viewport = view }); }
+            else if (lower == "reset") { if (ActiveTool != null) ActiveTool.Reset(new DgnButtonEvent { Viewport = Session.GetActiveViewport() }); }
             else if (lower.StartsWith("view ")) ActiveFile.ActiveView = int.Parse(line.Substring(5).Trim());
             else if (lower.StartsWith("model setdefault ")) ActiveFile.ActiveModelName = ActiveFile.Models.First(m => m.ModelName.Equals(line.Substring(17).Trim(), StringComparison.OrdinalIgnoreCase)).ModelName;
             else if (lower == "exit") { Close(); StandIn.ActiveFile = null; Application.Exit(); }
