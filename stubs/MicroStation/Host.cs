@@ -104,7 +104,7 @@ namespace StandInHost
             else if (lower == "reset") { if (ActiveTool != null) ActiveTool.Reset(new DgnButtonEvent { Viewport = Session.GetActiveViewport() }); }
             else if (lower.StartsWith("view ")) ActiveFile.ActiveView = int.Parse(line.Substring(5).Trim());
             else if (lower.StartsWith("model setdefault ")) ActiveFile.ActiveModelName = ActiveFile.Models.First(m => m.ModelName.Equals(line.Substring(17).Trim(), StringComparison.OrdinalIgnoreCase)).ModelName;
-            else if (lower == "exit") { Close(); StandIn.ActiveFile = null; Application.Exit(); }
+            else if (lower == "exit") { Close(); StandIn.ActiveFile = null; Application.Exit(); return true; }
             else
             {
                 var k = keyins.Keys.Where(x => lower == x.ToLowerInvariant() || lower.StartsWith(x.ToLowerInvariant() + " ")).OrderByDescending(x => x.Length).FirstOrDefault();
