@@ -1,5 +1,5 @@
 // Stand-in for MicroStation's Bentley.DgnPlatformNET.Elements and the DgnPlatformNET tool framework:
-// an Element is a working copy of an element of a model; ReplaceInModel / AddToModel write it back.
+// an Element is a working copy of an element of a model; ReplaceInModel / AddToModel write it back, DeleteFromModel removes it.
 // Tools: one active tool; a data point runs OnDynamicFrame (dynamics on), then OnDataButton.
 using System;
 using System.Collections.Generic;
@@ -53,6 +53,11 @@ namespace Bentley.DgnPlatformNET.Elements
         {
             Data.Id = Model.Add(Data.Clone()).Id;
             return StatusInt.Success;
+        }
+
+        public StatusInt DeleteFromModel()
+        {
+            return Model.Store.RemoveAll(e => e.Id == Data.Id) > 0 ? StatusInt.Success : StatusInt.Error;
         }
 
         /// <summary>Zero for an element that is not in a model.</summary>

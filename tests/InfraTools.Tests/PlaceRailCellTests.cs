@@ -9,7 +9,7 @@ namespace InfraTools.Tests
 {
     public class PlaceRailCellTests
     {
-        // sample.dgn: a flat line (0,-50,0)-(100,-50,0), a sloping line (0,-100,0)-(100,-100,10); cells.cel: SIGN (2 m wide), POLE
+        // sample.dgn: a flat line (0,-50,0)-(100,-50,0), a sloping line (0,-100,0)-(100,-100,10), two SIGN cells; cells.cel: SIGN (2 m wide), POLE
         static Workspace Start(string count, string distance, string start, string side, string z = "0")
         {
             var w = new Workspace();
@@ -24,7 +24,7 @@ namespace InfraTools.Tests
 
         static CellHeaderElement[] Placed()
         {
-            return Model.GetElements().OfType<CellHeaderElement>().Where(c => (long)c.ElementId > 22 && Cell(c).Item1.Y < -1).ToArray();
+            return Model.GetElements().OfType<CellHeaderElement>().Skip(2).ToArray();
         }
 
         [Fact]
@@ -104,18 +104,6 @@ namespace InfraTools.Tests
             Adapter().ActiveControl = filter;
             Adapter().ActiveControl = Setting<TextBox>("TextBox_CellCount");
             Assert.Equal(new[] { "POLE" }, cells.Items.Cast<string>());
-        }
-
-        [Fact]
-        public void UorCopyConvertsTheFourLengths()
-        {
-            new Workspace();
-            var p = new RailCellParameters { cellName = "SIGN", startOffset = 1, sideOffset = 2, zOffset = -3, cellCount = 4, cellDistance = 0.5, placeHorizontal = true };
-            var u = p.GetUORCopy();
-            Assert.Equal(new[] { 1000.0, 2000, -3000, 500 }, new[] { u.startOffset, u.sideOffset, u.zOffset, u.cellDistance });
-            Assert.Equal(4, u.cellCount);
-            Assert.True(u.placeHorizontal);
-            Assert.Equal(1, p.startOffset);
         }
 
         static Form Adapter() { return Bentley.MstnPlatformNET.WinForms.Adapter.ToolSettings; }

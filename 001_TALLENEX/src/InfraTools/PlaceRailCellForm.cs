@@ -104,6 +104,7 @@ namespace InfraTools
 					DRange3d range;
 					(cellElement as CellHeaderElement).CalcElementRange(out range);
 					this.TextBox_CellDist.Text = String.Format("{0:F2}", DgnHelper.UOR2MU(range.High.X - range.Low.X));
+					cellElement.DeleteFromModel();
 				}
 				else
 				{
