@@ -39,6 +39,8 @@ namespace InfraTools.Tests
             Assert.True(InfraUtils.IsMatchStr("ref1.dgn", "REF*.DGN"));
             Assert.True(InfraUtils.IsMatchStr("!", "*"));
             Assert.False(InfraUtils.IsMatchStr("ref2.dgn", "ref1.dgn"));
+            Assert.False(InfraUtils.IsMatchStr("Byggnader", "Bygg"));
+            Assert.False(InfraUtils.IsMatchStr("Grund", "Grundx"));
             Assert.False(InfraUtils.IsMatchStr("a", "("));
         }
 

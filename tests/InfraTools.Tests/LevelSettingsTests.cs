@@ -33,6 +33,7 @@ namespace InfraTools.Tests
         public void SavesTheLevelsOfAPickedView()
         {
             var w = new Workspace();
+            w.Keyin("INFRATOOLS UNNEST Grund"); // ref2.dgn, Default is now attached twice
             var form = Open(w);
             Assert.Equal(new[] { "standard.dat|Vägar och byggnader" }, Listed(form));
             Get<TabControl>(form, "tabControl1").SelectedIndex = 1;
@@ -49,6 +50,8 @@ namespace InfraTools.Tests
                 "Filter = !,*", "Level = Default@-,-,-,-", "Level = Väg@3,2,-,-", "Level = Skyltar@0:0:255,Streckad,-,-",
                 "Filter = ref1.dgn,Default", "Level = Default@-,-,-,-", "Level = Byggnader@5,-,-,-",
                 "Filter = ref2.dgn,Default", "Level = Default@-,-,-,-", "Level = El@-,-,-,-",
+                "Filter = ref2.dgn,Default", "Level = Default@-,-,-,-", "Level = El@-,-,-,-",
+                "Filter = ref2.dgn,Plan", "Level = Default@-,-,-,-", "Level = El@-,-,-,-",
             }, lines);
 
             Get<TabControl>(form, "tabControl1").SelectedIndex = 0;

@@ -250,7 +250,7 @@ namespace InfraTools
                         {
                             var section = new FileSection(masterKeyString);
 
-                            refModels.Add(masterKeyString, section);
+                            refModels[masterKeyString] = section;
 
                             WriteSectionHeader(sw, section);
                             sw.WriteLine(section.GetDatString(parameters.SkipModels));

@@ -13,8 +13,8 @@ namespace InfraTools
             {
                 string st1 = str1.Replace("*", ".*?");
                 string st2 = str2.Replace("*", ".*?");
-                res1 = System.Text.RegularExpressions.Regex.IsMatch(st1, "^(?i)" + st2);
-                res2 = System.Text.RegularExpressions.Regex.IsMatch(st2, "^(?i)" + st1);
+                res1 = System.Text.RegularExpressions.Regex.IsMatch(st1, "^(?i)" + st2 + "$");
+                res2 = System.Text.RegularExpressions.Regex.IsMatch(st2, "^(?i)" + st1 + "$");
             }
             catch
             {
