@@ -195,6 +195,8 @@ namespace InfraTools
                 {
 
                     CurveLocationDetail clRail = selectedCurve.ClosestPointBoundedXY(ev.Point);
+                    OnDynamicFrame(ev); // the end point of this click, as the dynamics show it
+                    CalculateParameters(cellElement, selectedCurve); // the height above the curve, as the form's values were read again
 
                     MoveCellToNewLocation(cellPoint, endPoint);
 
@@ -406,7 +408,7 @@ namespace InfraTools
             // Offset cell as requested by user.
             //
             cellElement = OffsetElement(cellElement, acceptPoint,
-                DVector3d.Zero,
+                new DPoint3d(0, 0, zOffset),
                 angleXY,
                 angleZ) as CellHeaderElement;
 

@@ -21,6 +21,10 @@ namespace InfraTools.Tests
             AssertPoint(60, 5, 0, c.Item1);
             Assert.Equal(0, c.Item2);
             Assert.Equal("Identifiera cellen...", StandInHost.Host.Prompt);
+
+            // onto the sloping line (0,-100,0)-(100,-100,10): the cell keeps its height above the curve
+            w.Keyin("xy=60,5", "xy=50,-100", "xy=80,-100");
+            AssertPoint(80, 5, 2, Cell(CellById(5)).Item1);
         }
 
         [Fact]
@@ -42,6 +46,11 @@ namespace InfraTools.Tests
             w.Keyin("xy=10,5", "xy=50,0", "xy=60,0");
             AssertPoint(40, 5, 0, Cell(CellById(5)).Item1);
             Assert.Equal("30", Setting<TextBox>("TextBox_CellDistance").Text);
+
+            Setting<TextBox>("TextBox_CellDistance").Text = "2.5";
+            Bentley.MstnPlatformNET.WinForms.Adapter.ToolSettings.ValidateChildren();
+            w.Keyin("xy=40,5", "xy=50,0", "xy=60,0");
+            AssertPoint(42.5, 5, 0, Cell(CellById(5)).Item1);
         }
 
         [Fact]

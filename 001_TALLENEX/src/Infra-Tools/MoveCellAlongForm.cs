@@ -115,9 +115,9 @@ namespace InfraTools
 
         private void TextBox_CellDistance_Validating(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            int dist = 0;
+            double dist = 0;
 
-            if (!int.TryParse(this.TextBox_CellDistance.Text, out dist) || dist < 0)
+            if (!double.TryParse(this.TextBox_CellDistance.Text, out dist) || dist < 0)
             {
                 e.Cancel = true;
                 this.TextBox_CellDistance.Focus();
