@@ -85,6 +85,14 @@ namespace InfraTools.Tests
             Adapter().ValidateChildren();
             w.Keyin("xy=50,-50");
             Assert.Equal("Dialogboxen innehåller otillåtna värden!", w.LastMessage);
+
+            // focus moves on from the wrong count (as AutoValidate allows) and a right distance is validated: still refused
+            var validate = typeof(Control).GetMethod("OnValidating", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Setting<TextBox>("TextBox_CellCount").Text = "0";
+            validate.Invoke(Setting<TextBox>("TextBox_CellCount"), new object[] { new System.ComponentModel.CancelEventArgs() });
+            validate.Invoke(Setting<TextBox>("TextBox_CellDist"), new object[] { new System.ComponentModel.CancelEventArgs() });
+            w.Keyin("xy=50,-50");
+            Assert.Equal(2, StandInHost.Host.Messages.Count(m => m == "Dialogboxen innehåller otillåtna värden!"));
             Assert.Empty(Placed());
         }
 

@@ -144,7 +144,7 @@ namespace InfraTools
 			{
 				e.Cancel = false;
 				errorProvider.SetError(TextBox_CellCount, String.Empty);
-				allValuesOk = true;
+				allValuesOk = NoFieldHasError();
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace InfraTools
 			{
 				e.Cancel = false;
 				errorProvider.SetError(TextBox_CellDist, String.Empty);
-				allValuesOk = true;
+				allValuesOk = NoFieldHasError();
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace InfraTools
 			{
 				e.Cancel = false;
 				errorProvider.SetError(TextBox_StartOffset, String.Empty);
-				allValuesOk = true;
+				allValuesOk = NoFieldHasError();
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace InfraTools
 			{
 				e.Cancel = false;
 				errorProvider.SetError(TextBox_SideOffset, String.Empty);
-				allValuesOk = true;
+				allValuesOk = NoFieldHasError();
 			}
 		}
 
@@ -222,10 +222,23 @@ namespace InfraTools
 			{
 				e.Cancel = false;
 				errorProvider.SetError(TextBox_zOffset, "");
-				allValuesOk = true;
+				allValuesOk = NoFieldHasError();
 			}
 		}
 		#endregion //UI Event handlers
+
+		/// <summary>
+		/// True when none of the validated fields shows an error.
+		/// </summary>
+		private bool NoFieldHasError()
+		{
+			foreach (Control field in new Control[] { TextBox_CellCount, TextBox_CellDist, TextBox_StartOffset, TextBox_SideOffset, TextBox_zOffset })
+			{
+				if (errorProvider.GetError(field).Length > 0)
+					return false;
+			}
+			return true;
+		}
 
 		/// <summary>
 		/// Reads cell libraries and fills combo box.
