@@ -42,6 +42,7 @@ namespace InfraTools.Tests
             Assert.False(InfraUtils.IsMatchStr("Byggnader", "Bygg"));
             Assert.False(InfraUtils.IsMatchStr("Grund", "Grundx"));
             Assert.False(InfraUtils.IsMatchStr("a", "("));
+            Assert.True(InfraUtils.IsMatchStr("ref(1)[2].dgn", "ref(1)[2].dgn"));
         }
 
         [Fact]

@@ -455,17 +455,21 @@ namespace InfraTools
 
                 string[] s = new string[2];
 
-                foreach (System.IO.FileInfo fInfo in dirInfo.GetFiles("*.dat"))
+                // the shared folder, when it is there and not the local one (listed below)
+                if (dirInfo.Exists && datDir != localDir)
                 {
-                    LevelSettingsFile settingsFile = new LevelSettingsFile(fInfo.FullName);
-
-                    if (settingsFile.Read())
+                    foreach (System.IO.FileInfo fInfo in dirInfo.GetFiles("*.dat"))
                     {
-                        s[0] = fInfo.Name;
-                        s[1] = settingsFile.Description;
+                        LevelSettingsFile settingsFile = new LevelSettingsFile(fInfo.FullName);
 
-                        ListViewItem tmp = new ListViewItem(s);
-                        ListView_SettingsFiles.Items.Add(tmp);
+                        if (settingsFile.Read())
+                        {
+                            s[0] = fInfo.Name;
+                            s[1] = settingsFile.Description;
+
+                            ListViewItem tmp = new ListViewItem(s);
+                            ListView_SettingsFiles.Items.Add(tmp);
+                        }
                     }
                 }
 

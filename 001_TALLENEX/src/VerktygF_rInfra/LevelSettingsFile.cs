@@ -57,11 +57,12 @@ namespace InfraTools
         internal void UpdateDescription(string newDescription)
         {
             string lines = "";
-            string completeFilePath = FilePath + parameters.Filename;
+            string completeFilePath = FilePath + parameters?.Filename;
 
             if (FilePath == null || !File.Exists(completeFilePath))
             {
                 DgnHelper.ShowMessage(OutputMessagePriority.Error, "Filen finns inte");
+                return;
             }
             try
             {
@@ -81,7 +82,7 @@ namespace InfraTools
 
                 if (lines.Length > 0)
                 {
-                    File.WriteAllText(completeFilePath, lines);
+                    File.WriteAllText(completeFilePath, lines, Encoding.Default);
                     DgnHelper.ShowMessage(OutputMessagePriority.Info, "Beskrivningen uppdaterad");
                 }
             }
@@ -132,64 +133,65 @@ namespace InfraTools
 
             try
             {
-                var sr = new StreamReader(completeFilePath, Encoding.Default);
-
-                while ((line = sr.ReadLine()) != null)
+                using (var sr = new StreamReader(completeFilePath, Encoding.Default))
                 {
-                    // strip off heading tabs, blanks are needed for lines
-                    line = line.Trim('\t');
-
-                    // skip zero length lines and comments
-                    if (line.Length == 0 || line.StartsWith("#"))
+                    while ((line = sr.ReadLine()) != null)
                     {
-                        string upper = line.ToUpper();
-                        if (upper.Contains("DESCRIPTION:"))
+                        // strip off heading tabs, blanks are needed for lines
+                        line = line.Trim('\t');
+
+                        // skip zero length lines and comments
+                        if (line.Length == 0 || line.StartsWith("#"))
                         {
-                            line = line.TrimStart('#');
-                            Description = line.Replace("Description:", "").Trim();
+                            string upper = line.ToUpper();
+                            if (upper.Contains("DESCRIPTION:"))
+                            {
+                                line = line.TrimStart('#');
+                                Description = line.Replace("Description:", "").Trim();
+                            }
+
+                            continue;
                         }
 
-                        continue;
-                    }
+                        // expect format 'Filter=*.dgn,Model' or 'Level=lvlname@symbology'
+                        values = line.Split('=');
+                        string keyword = "";
+                        string keyvalue = "";
 
-                    // expect format 'Filter=*.dgn,Model' or 'Level=lvlname@symbology'
-                    values = line.Split('=');
-                    string keyword = "";
-                    string keyvalue = "";
-
-                    if (values.Length > 1)
-                    {
-                        keyword = values[0].Trim().ToUpper();
-                        keyvalue = values[1].Trim().ToUpper();
-                    }
-
-                    if (keyword.Equals("FILTER"))
-                    {
-                        // create a file filter section
-                        section = new FileSection(keyvalue);
-                        //Pick first filter as master if none exists
-                        section.IsMaster = (Sections.Count == 0) ? true : false;
-
-                        if (section.FileName.Equals("*") || section.FileName.Equals("*.DGN"))
+                        if (values.Length > 1)
                         {
-                            // always put catch-all file section last
-                            masterSection = section;
+                            keyword = values[0].Trim().ToUpper();
+                            keyvalue = values[1].Trim().ToUpper();
                         }
-                        else
+
+                        if (keyword.Equals("FILTER"))
                         {
-                            // add new section to collection
-                            Sections.Add(section);
+                            // create a file filter section
+                            section = new FileSection(keyvalue);
+                            //Pick first filter as master if none exists
+                            section.IsMaster = (Sections.Count == 0) ? true : false;
+
+                            if (section.FileName.Equals("*") || section.FileName.Equals("*.DGN"))
+                            {
+                                // always put catch-all file section last
+                                masterSection = section;
+                            }
+                            else
+                            {
+                                // add new section to collection
+                                Sections.Add(section);
+                            }
+                        }
+                        else if (keyword.Equals("LEVEL"))
+                        {
+                            // create a level setting
+                            level = new LevelSettings(keyvalue);
+                            if (section != null) section.LevelSettingsCollection.Add(level);
                         }
                     }
-                    else if (keyword.Equals("LEVEL"))
-                    {
-                        // create a level setting
-                        level = new LevelSettings(keyvalue);
-                        if (section != null) section.LevelSettingsCollection.Add(level);
-                    }
+
+                    sr.Close();
                 }
-
-                sr.Close();
 
                 // if there is a match all file section, add it last
                 if (masterSection != null)
@@ -259,8 +261,9 @@ namespace InfraTools
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                DgnHelper.ShowMessage(OutputMessagePriority.Error, "CreateSettingsFile: " + ex.Message);
                 return false;
             }
             DgnHelper.ShowMessage(OutputMessagePriority.Info, "Filen " + completeFilePath + " sparad", "", OutputMessageAlert.Balloon);
@@ -332,21 +335,21 @@ namespace InfraTools
             {
                 SetOverrides(DgnHelper.GetActiveDesignFile().GetLevelCache(), settings);
                 SetLevels(usedViewport, (DgnHelper.GetActiveModel()).AsDgnAttachment(), settings);
+            }
 
-                // and apply to attachments
-                foreach (DgnAttachment attachment in (DgnHelper.GetActiveModel()).GetDgnAttachments())
+            // and apply to attachments
+            foreach (DgnAttachment attachment in (DgnHelper.GetActiveModel()).GetDgnAttachments())
+            {
+                if (!attachment.IsDisplayed)
+                    continue;
+
+                // find matching section, attach level overrides
+                settings = GetMatchingSection(attachment.AttachFileName, attachment.AttachModelName);
+                if (settings != null)
                 {
-                    if (!attachment.IsDisplayed)
-                        continue;
-
-                    // find matching section, attach level overrides
-                    settings = GetMatchingSection(attachment.AttachFileName, attachment.AttachModelName);
-                    if (settings != null)
-                    {
-                        // set level overrides on each attachment
-                        SetOverrides(attachment.GetLevelCache(), settings);
-                        SetLevels(usedViewport, attachment, settings);
-                    }
+                    // set level overrides on each attachment
+                    SetOverrides(attachment.GetLevelCache(), settings);
+                    SetLevels(usedViewport, attachment, settings);
                 }
             }
             // redraw focal viewport

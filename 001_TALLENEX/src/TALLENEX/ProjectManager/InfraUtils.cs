@@ -11,10 +11,11 @@ namespace InfraTools
             bool res1, res2;
             try
             {
-                string st1 = str1.Replace("*", ".*?");
-                string st2 = str2.Replace("*", ".*?");
-                res1 = System.Text.RegularExpressions.Regex.IsMatch(st1, "^(?i)" + st2 + "$");
-                res2 = System.Text.RegularExpressions.Regex.IsMatch(st2, "^(?i)" + st1 + "$");
+                // names are literal but for * (anything) and . (any character, so that *.* is every file, the active one too)
+                string st1 = System.Text.RegularExpressions.Regex.Escape(str1).Replace(@"\*", ".*?").Replace(@"\.", ".");
+                string st2 = System.Text.RegularExpressions.Regex.Escape(str2).Replace(@"\*", ".*?").Replace(@"\.", ".");
+                res1 = System.Text.RegularExpressions.Regex.IsMatch(str1, "^(?i)" + st2 + "$");
+                res2 = System.Text.RegularExpressions.Regex.IsMatch(str2, "^(?i)" + st1 + "$");
             }
             catch
             {

@@ -7,7 +7,7 @@ namespace InfraTools
         private string filename = null;
         public string Filename
         {
-            set { filename = value.EndsWith(".dat") ? value : value + ".dat"; }
+            set { filename = value.EndsWith(".dat", StringComparison.OrdinalIgnoreCase) ? value : value + ".dat"; }
             get { return filename; }
         }
 
