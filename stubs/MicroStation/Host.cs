@@ -3,7 +3,7 @@
 // key-in table embedded as commands.xml) and runs key-ins.
 //   mono MicroStation.exe <design file> [<key-in script>]
 // Built-in key-ins: mdl load <dll> (a relative path is also looked for beside the host), xy=x,y[,z] (a data point in master units), reset,
-// view <n> (the view that takes the next data points), model setdefault <name>, exit.
+// view <n> (the view that takes the next data points), model active <name>, model setdefault <name> (does not activate it), exit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -103,7 +103,8 @@ namespace StandInHost
             }
             else if (lower == "reset") { if (ActiveTool != null) ActiveTool.Reset(new DgnButtonEvent { Viewport = Session.GetActiveViewport() }); }
             else if (lower.StartsWith("view ")) ActiveFile.ActiveView = int.Parse(line.Substring(5).Trim());
-            else if (lower.StartsWith("model setdefault ")) ActiveFile.ActiveModelName = ActiveFile.Models.First(m => m.ModelName.Equals(line.Substring(17).Trim(), StringComparison.OrdinalIgnoreCase)).ModelName;
+            else if (lower.StartsWith("model active ")) ActiveFile.ActiveModelName = ActiveFile.Models.First(m => m.ModelName.Equals(line.Substring(13).Trim(), StringComparison.OrdinalIgnoreCase)).ModelName;
+            else if (lower.StartsWith("model setdefault ")) ActiveFile.Models.First(m => m.ModelName.Equals(line.Substring(17).Trim(), StringComparison.OrdinalIgnoreCase)); // the stand-in keeps no default model
             else if (lower == "exit") { Close(); StandIn.ActiveFile = null; Application.Exit(); return true; }
             else
             {

@@ -244,7 +244,12 @@ namespace Bentley.Interop.MicroStationDGN
         internal ModelReferences(DgnFile f) { file = f; }
         public IEnumerator<ModelReference> GetEnumerator() { return file.Models.Select(m => new ModelReference { Model = m }).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-        public void Delete(ModelReference model) { file.Models.Remove(model.Model); }
+        /// <summary>Removes a model; the active model can't be deleted.</summary>
+        public void Delete(ModelReference model)
+        {
+            if (model.Model == file.ActiveModel) throw new COMException("The active model can't be deleted");
+            file.Models.Remove(model.Model);
+        }
     }
 
     public class DesignFile

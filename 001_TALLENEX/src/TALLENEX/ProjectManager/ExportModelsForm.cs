@@ -157,6 +157,7 @@ namespace InfraTools
                     foreach (ModelReference tempRef in activeDgnPathFile.Models)
                         modelsCol.Add(tempRef);
 
+                    DgnHelper.RunKeyinCommand("model active " + modelName);
                     DgnHelper.RunKeyinCommand("model setdefault " + modelName);
                     if (CheckBox_Unnest.Checked) UnNestAttachments.UnNest("");
 
@@ -179,6 +180,10 @@ namespace InfraTools
             catch (Exception ex)
             {
                 DgnHelper.ShowMessage(OutputMessagePriority.Error, ex.Message, "", OutputMessageAlert.None);
+
+                // Öppna huvud-modellen igen, om en exporterad fil är öppen
+                if (activeDgnPathFile != null)
+                    Utilities.ComApp.OpenDesignFile(activePath, false, MsdV7Action.AskUser);
             }
 
         }
