@@ -581,7 +581,7 @@ namespace Bentley.DgnPlatformNET
         public string Name { get; internal set; }
     }
 
-    public class TextBlockProperties { public TextBlockProperties(DgnTextStyle style, DgnModel model) { } }
+    public class TextBlockProperties { public TextBlockProperties(DgnTextStyle style, DgnModel model) { if (style == null) throw new ArgumentNullException("style"); } }
     public class ParagraphProperties { public ParagraphProperties(DgnTextStyle style, DgnModel model) { } }
     public class RunProperties { public RunProperties(DgnTextStyle style, DgnModel model) { } }
 

@@ -252,10 +252,27 @@ namespace Bentley.Interop.MicroStationDGN
         }
     }
 
+    /// <summary>A view of a design file; points in master units from the global origin.</summary>
+    public class View
+    {
+        internal DgnFile File;
+        internal ViewData Data;
+        public Point3d Origin { get { var o = File.GlobalOrigin; return new Point3d { X = (Data.Origin.X - o.X) / File.Uor, Y = (Data.Origin.Y - o.Y) / File.Uor, Z = (Data.Origin.Z - o.Z) / File.Uor }; } }
+        public Point3d Extents { get { return new Point3d { X = Data.Delta.X / File.Uor, Y = Data.Delta.Y / File.Uor, Z = Data.Delta.Z / File.Uor }; } }
+    }
+
+    public class Views
+    {
+        internal DgnFile File;
+        /// <summary>The view of this number (1 to 8).</summary>
+        public View this[int index] { get { return new View { File = File, Data = File.View(index) ?? throw new COMException("No view " + index) }; } }
+    }
+
     public class DesignFile
     {
         internal DgnFile File;
         public ModelReferences Models { get { return new ModelReferences(File); } }
+        public Views Views { get { return new Views { File = File }; } }
         public Element GetElementByID64(long id)
         {
             var d = File.Models.SelectMany(m => m.Store).FirstOrDefault(e => e.Id == id);

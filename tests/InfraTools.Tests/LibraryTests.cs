@@ -136,6 +136,8 @@ namespace InfraTools.Tests
             double lx = 0, ly = 0, hx = 0, hy = 0;
             DgnHelper.GetViewRange(0, ref lx, ref ly, ref hx, ref hy);
             Assert.Equal(new double[] { -20, -20, 120, 120 }, new[] { lx, ly, hx, hy });
+            DgnHelper.GetViewRange(1, ref lx, ref ly, ref hx, ref hy);
+            Assert.Equal(new double[] { -20, -120, 220, 120 }, new[] { lx, ly, hx, hy });
             Assert.Equal(0, DgnHelper.GetViewRotation(view).Degrees, 9);
 
             redraws = 0;

@@ -59,7 +59,7 @@ namespace Welrelix.MSCommon64
 
         public static DPoint3d MU2UOR(DPoint3d muPnt)
         {
-            return new DPoint3d(MU2UOR_X(muPnt.X),MU2UOR_Y(muPnt.Y),MU2UOR(muPnt.Z));
+            return new DPoint3d(MU2UOR_X(muPnt.X),MU2UOR_Y(muPnt.Y),MU2UOR(muPnt.Z) + DgnHelper.GetActiveModel().GetModelInfo().GlobalOrigin.Z);
         }
 
         public static void MU2UOR(ref Bentley.DgnPlatformNET.Elements.Element ele, DgnModel model, bool useGlobalOrigin = true)
@@ -129,7 +129,7 @@ namespace Welrelix.MSCommon64
 
         public static DPoint3d UOR2MU(DPoint3d uorPnt)
         {
-            return new DPoint3d(UOR2MU_X(uorPnt.X), UOR2MU_Y(uorPnt.Y), UOR2MU(uorPnt.Z));
+            return new DPoint3d(UOR2MU_X(uorPnt.X), UOR2MU_Y(uorPnt.Y), UOR2MU(uorPnt.Z - DgnHelper.GetActiveModel().GetModelInfo().GlobalOrigin.Z));
         }
 
         public static DPoint3d FromUor(DPoint3d p)
@@ -456,7 +456,7 @@ namespace Welrelix.MSCommon64
                 details = null;
                 Bentley.DgnPlatformNET.NotificationManager.OutputMessage(new Bentley.DgnPlatformNET.NotifyMessageDetails(priority, message, msgDetails2, NotifyTextAttributes.None, OutputMessageAlert.None));
             }
-            Bentley.DgnPlatformNET.NotificationManager.OutputMessage(new Bentley.DgnPlatformNET.NotifyMessageDetails(priority, message, null, NotifyTextAttributes.None, alert));
+            Bentley.DgnPlatformNET.NotificationManager.OutputMessage(new Bentley.DgnPlatformNET.NotifyMessageDetails(priority, message, details, NotifyTextAttributes.None, alert));
         }
 
         /// <summary>
@@ -490,6 +490,15 @@ namespace Welrelix.MSCommon64
                 lowY = DgnHelper.UOR2MU_Y(low.Y);
                 highX = DgnHelper.UOR2MU_X(high.X);
                 highY = DgnHelper.UOR2MU_Y(high.Y);
+            }
+            else
+            {
+                // another view, through COM (master units)
+                var view = Utilities.ComApp.ActiveDesignFile.Views[viewNumber];
+                lowX = view.Origin.X;
+                lowY = view.Origin.Y;
+                highX = view.Origin.X + view.Extents.X;
+                highY = view.Origin.Y + view.Extents.Y;
             }
 
         }
@@ -646,7 +655,7 @@ namespace Welrelix.MSCommon64
                 styles = libFile.GetTextStyles();
                 foreach (DgnTextStyle style in styles)
                 {
-                    if (stylesList.Contains(style.Name) == false)
+                    if (stylesList.Contains(style.Name) == false && stylesList.Contains("*" + style.Name) == false)
                     {
                         stylesList.Add("*" + style.Name);
                     }
@@ -688,6 +697,11 @@ namespace Welrelix.MSCommon64
         {
             DgnModel model = Session.Instance.GetActiveDgnModel();
             DgnTextStyle style = DgnHelper.GetTextStyleByName(textStyleName);
+            if (style == null)
+            {
+                DgnHelper.ShowMessage(OutputMessagePriority.Error, "CreateTextBlock: Cannot find text style " + textStyleName);
+                return null;
+            }
             return CreateTextBlock(text, origin, angle, style);
 
         }
@@ -724,7 +738,7 @@ namespace Welrelix.MSCommon64
         {
             TextBlock tb = CreateTextBlock(text, origin, angle, textStyleName);
 
-            return TextHandlerBase.CreateElement(null, tb);
+            return (tb == null) ? null : TextHandlerBase.CreateElement(null, tb);
         }
 
 

@@ -123,7 +123,7 @@ namespace Welrelix.MSCommon64
                     foreach (ModelIndex modelIndex in indexCollection)
                     {
                         ++num2;
-                        if(modelIndex.Name== cellName)
+                        if(modelIndex.Name.Equals(cellName, StringComparison.CurrentCultureIgnoreCase))
                         {
                             DgnModel model = cellLibraryInfo.File
                                 .LoadRootModelById(out var _, modelIndex.Id);
