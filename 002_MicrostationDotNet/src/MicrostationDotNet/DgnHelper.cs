@@ -495,10 +495,12 @@ namespace Welrelix.MSCommon64
             {
                 // another view, through COM (master units)
                 var view = Utilities.ComApp.ActiveDesignFile.Views[viewNumber];
-                lowX = view.Origin.X;
-                lowY = view.Origin.Y;
-                highX = view.Origin.X + view.Extents.X;
-                highY = view.Origin.Y + view.Extents.Y;
+                var origin = view.Origin;
+                var extents = view.Extents;
+                lowX = origin.X;
+                lowY = origin.Y;
+                highX = origin.X + extents.X;
+                highY = origin.Y + extents.Y;
             }
 
         }
