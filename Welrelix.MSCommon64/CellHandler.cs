@@ -95,14 +95,12 @@ namespace Welrelix.MSCommon64
         {
             CellLibraryCollection cellLibraryCollection =
                 new CellLibraryCollection(CellLibraryOptions.Cells | CellLibraryOptions.SharedCells);
-            int num = 0;
             foreach (CellLibraryInfo cellLibraryInfo in cellLibraryCollection)
             {
                 DgnModel model = cellLibraryInfo.File
                     .LoadRootModelById(out var _, cellLibraryInfo.File.FindModelIdByName(cellLibraryInfo.Name));
                 this.cellList.Add(new CellInformation(cellLibraryInfo.Name, cellLibraryInfo.Description,
                     cellLibraryInfo.Type, cellLibraryInfo.File.GetFileName(), model));
-                ++num;
             }
         }
 
@@ -112,17 +110,13 @@ namespace Welrelix.MSCommon64
             {
                 CellLibraryCollection cellLibraryCollection = new CellLibraryCollection(
                     CellLibraryOptions.Annotation | CellLibraryOptions.Cells | CellLibraryOptions.SharedCells);
-                int num1 = 0;
-                int num2 = 0;
                 foreach (CellLibraryInfo cellLibraryInfo in cellLibraryCollection)
                 {
                     ModelIndexCollection indexCollection =
                         cellLibraryInfo.File.GetModelIndexCollection();
-                    ++num1;
                     string fileName = cellLibraryInfo.File.GetFileName();
                     foreach (ModelIndex modelIndex in indexCollection)
                     {
-                        ++num2;
                         if(modelIndex.Name.Equals(cellName, StringComparison.CurrentCultureIgnoreCase))
                         {
                             DgnModel model = cellLibraryInfo.File
@@ -176,30 +170,30 @@ namespace Welrelix.MSCommon64
                 UnitDefinition masterUnit = cellInfo.Model.GetModelInfo().GetMasterUnit();
                 this.outputModel.GetModelInfo().GetMasterUnit().GetConversionFactorFrom(out double conversion,
                     masterUnit);
-                DMatrix3d matrix2D = DMatrix3d.Scale(conversion);
-                TransformInfo transform = new TransformInfo(new DTransform3d(matrix2D));
+                DMatrix3d unitConversion = DMatrix3d.Scale(conversion);
+                TransformInfo transform = new TransformInfo(new DTransform3d(unitConversion));
                 foreach (Element element in cellInfo.Model.GetElements())
                 {
                     if (element.IsGraphics)
                     {
-                        Element element2 = CellHandler.Clone(element, this.outputModel);
-                        DgnHelper.UOR2MU(ref element2, cellInfo.Model, true);
-                        element2.ApplyTransform(transform);
-                        DgnHelper.MU2UOR(ref element2, this.outputModel, true);
-                        elementList.Add(element2);
+                        Element copy = CellHandler.Clone(element, this.outputModel);
+                        DgnHelper.UOR2MU(ref copy, cellInfo.Model, true);
+                        copy.ApplyTransform(transform);
+                        DgnHelper.MU2UOR(ref copy, this.outputModel, true);
+                        elementList.Add(copy);
                     }
                 }
 
                 DPoint3d localOrigin = DPoint3d.FromXYZ(0.0, 0.0, 0.0);
                 result = new CellHeaderElement(this.outputModel, cellInfo.Name, localOrigin, DMatrix3d.Identity,
                     elementList);
-                DMatrix3d matrix2D2 = DMatrix3d.Rotation(2, angle);
-                matrix2D2.ScaleInPlace(userScale);
-                DTransform3d transform2 =
-                    DTransform3d.FromMatrixAndFixedPoint(matrix2D2,
+                DMatrix3d rotationAndScale = DMatrix3d.Rotation(2, angle);
+                rotationAndScale.ScaleInPlace(userScale);
+                DTransform3d placement =
+                    DTransform3d.FromMatrixAndFixedPoint(rotationAndScale,
                         localOrigin);
-                transform2.Translation = origin;
-                TransformInfo transformInfo = new TransformInfo(transform2);
+                placement.Translation = origin;
+                TransformInfo transformInfo = new TransformInfo(placement);
                 result.ApplyTransform(transformInfo);
                 if (levelHandle != null)
                 {
@@ -234,8 +228,8 @@ namespace Welrelix.MSCommon64
                     UnitDefinition masterUnit = cellInfo.Model.GetModelInfo().GetMasterUnit();
                     this.outputModel.GetModelInfo().GetMasterUnit().GetConversionFactorFrom(out var conversion,
                         masterUnit);
-                    DMatrix3d matrix2D = DMatrix3d.Scale(conversion);
-                    TransformInfo transform = new TransformInfo(new DTransform3d(matrix2D));
+                    DMatrix3d unitConversion = DMatrix3d.Scale(conversion);
+                    TransformInfo transform = new TransformInfo(new DTransform3d(unitConversion));
                     IEnumerator<Element> enumerator = cellInfo.Model.GetElements().GetEnumerator();
                     while (enumerator.MoveNext())
                     {
@@ -254,10 +248,8 @@ namespace Welrelix.MSCommon64
                         cellInfo.Type == CellLibraryType.PointCells, cellInfo.IsAnnotation, elementList);
                 }
 
-                DMatrix3d matrix2D2 = DMatrix3d.Identity;
-                result = GetElement(cellInfo.Name, origin, matrix2D2);
-                matrix2D2 = DMatrix3d.Scale(userScale);
-                TransformInfo transformInfo = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(matrix2D2, origin));
+                result = GetElement(cellInfo.Name, origin, DMatrix3d.Identity);
+                TransformInfo transformInfo = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(DMatrix3d.Scale(userScale), origin));
                 result.ApplyTransform(transformInfo);
             }
             catch (System.Exception ex)
