@@ -173,7 +173,7 @@ namespace Welrelix.MSCommon64
             ModelInfo mdlInfoActive = Session.Instance.GetActiveDgnModel().GetModelInfo();
 
             double scale = mdlInfoActive.UorPerMaster / mdlInfo.UorPerMaster;
-            DPoint3d trans = (DPoint3d)DPoint3d.Subtract(mdlInfoActive.GlobalOrigin, mdlInfo.GlobalOrigin);
+            DPoint3d trans = DPoint3d.Subtract(mdlInfoActive.GlobalOrigin, mdlInfo.GlobalOrigin);
             if(!useGlobalOrigin)
             {
                 trans = new DPoint3d(0, 0, 0);
@@ -450,11 +450,10 @@ namespace Welrelix.MSCommon64
 
         public static void ShowMessage(OutputMessagePriority priority, string message, string details = "", OutputMessageAlert alert = OutputMessageAlert.None)
         {
-            var msgDetails2 = details;
             if (alert != OutputMessageAlert.None)
             {
+                Bentley.DgnPlatformNET.NotificationManager.OutputMessage(new Bentley.DgnPlatformNET.NotifyMessageDetails(priority, message, details, NotifyTextAttributes.None, OutputMessageAlert.None));
                 details = null;
-                Bentley.DgnPlatformNET.NotificationManager.OutputMessage(new Bentley.DgnPlatformNET.NotifyMessageDetails(priority, message, msgDetails2, NotifyTextAttributes.None, OutputMessageAlert.None));
             }
             Bentley.DgnPlatformNET.NotificationManager.OutputMessage(new Bentley.DgnPlatformNET.NotifyMessageDetails(priority, message, details, NotifyTextAttributes.None, alert));
         }
@@ -589,8 +588,8 @@ namespace Welrelix.MSCommon64
             DMatrix3d rotMatrix = viewPort.GetRotation();
 
             Angle rotation = new Angle();
-            DVector3d rotation2 = new DVector3d();
-            rotMatrix.ToAxisAndAngleOfRotation(out rotation2, out rotation);
+            DVector3d axis = new DVector3d();
+            rotMatrix.ToAxisAndAngleOfRotation(out axis, out rotation);
             return rotation;
         }
 
@@ -607,12 +606,12 @@ namespace Welrelix.MSCommon64
 
             viewPort.Zoom(centerPoint, 1, false);
 
-            DPoint3d newgeom = new DPoint3d(viewExtent, viewExtent, viewExtent);
-            DPoint3d newrange = new DPoint3d(centerPoint.X - (newgeom.X / 2),
-                                             centerPoint.Y - (newgeom.Y / 2),
-                                             centerPoint.Z);
+            DPoint3d newDelta = new DPoint3d(viewExtent, viewExtent, viewExtent);
+            DPoint3d newOrigin = new DPoint3d(centerPoint.X - (newDelta.X / 2),
+                                              centerPoint.Y - (newDelta.Y / 2),
+                                              centerPoint.Z);
 
-            viewInfo.SetGeometry(newrange, newgeom, DMatrix3d.Identity);
+            viewInfo.SetGeometry(newOrigin, newDelta, DMatrix3d.Identity);
 
             DgnHelper.RedrawView(viewPort.ViewNumber);
 
