@@ -54,7 +54,7 @@ namespace InfraTools
             ListView_Models.Focus();
 
             // Fyll i modellistan
-            int tel = 0;
+            int itemIndex = 0;
             foreach (Bentley.DgnPlatformNET.ModelIndex modelInfo in DgnHelper.GetActiveDesignFile().GetModelIndexCollection())
             {
                 string modelType = "Design";
@@ -62,11 +62,11 @@ namespace InfraTools
                 if (modelInfo.ModelType == DgnModelType.Sheet) modelType = "Sheet";
 
                 ListView_Models.Items.Add(modelInfo.Name);
-                ListView_Models.Items[tel].SubItems.Add(modelType);
-                ListView_Models.Items[tel].SubItems.Add(modelInfo.Description);
-                ListView_Models.Items[tel].Selected = modelInfo.ModelType == DgnModelType.Sheet;
-                ListView_Models.Items[tel].Checked = ListView_Models.Items[tel].Selected;
-                tel++;
+                ListView_Models.Items[itemIndex].SubItems.Add(modelType);
+                ListView_Models.Items[itemIndex].SubItems.Add(modelInfo.Description);
+                ListView_Models.Items[itemIndex].Selected = modelInfo.ModelType == DgnModelType.Sheet;
+                ListView_Models.Items[itemIndex].Checked = ListView_Models.Items[itemIndex].Selected;
+                itemIndex++;
 
             }
 
@@ -124,7 +124,7 @@ namespace InfraTools
             DesignFile activeDgnPathFile = null;
             string activePath = DgnHelper.GetActiveDesignFile().GetFileName();
 
-            int ctrl = 0;
+            int exportedCount = 0;
             try
             {
                 foreach (ListViewItem listItem in ListView_Models.CheckedItems)
@@ -140,7 +140,7 @@ namespace InfraTools
                     // Skriv modellen till disk
                     string outFile = path + modelName + ".dgn";
                     model.GetDgnFile().DoSaveTo(outFile, DgnFileFormatType.Current);
-                    ctrl++;
+                    exportedCount++;
                 }
 
 
@@ -175,7 +175,7 @@ namespace InfraTools
                 // Öppna huvud-modellen igen
                 activeDgnPathFile = Utilities.ComApp.OpenDesignFile(activePath, false, MsdV7Action.AskUser);
 
-                MessageBox.Show("Exporterade " + ctrl.ToString() + " modeller till " + Environment.NewLine + path, "Information", MessageBoxButtons.OK);
+                MessageBox.Show("Exporterade " + exportedCount.ToString() + " modeller till " + Environment.NewLine + path, "Information", MessageBoxButtons.OK);
             }
             catch (Exception ex)
             {

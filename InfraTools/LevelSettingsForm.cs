@@ -467,8 +467,7 @@ namespace InfraTools
                             s[0] = fInfo.Name;
                             s[1] = settingsFile.Description;
 
-                            ListViewItem tmp = new ListViewItem(s);
-                            ListView_SettingsFiles.Items.Add(tmp);
+                            ListView_SettingsFiles.Items.Add(new ListViewItem(s));
                         }
                     }
                 }
@@ -483,8 +482,7 @@ namespace InfraTools
                         s[0] = "*" + fInfo.Name;
                         s[1] = settingsFile.Description;
 
-                        ListViewItem tmp = new ListViewItem(s);
-                        ListView_SettingsFiles.Items.Add(tmp);
+                        ListView_SettingsFiles.Items.Add(new ListViewItem(s));
                     }
 
                 }

@@ -83,15 +83,15 @@ namespace InfraTools
 
 		internal RailCellParameters GetToolSettings()
 		{
-			RailCellParameters arg = new RailCellParameters();
-			arg.cellName = this.ComboBox_Cells.Text;
-			double.TryParse(TextBox_StartOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out arg.startOffset);
-			double.TryParse(TextBox_SideOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out arg.sideOffset);
-			double.TryParse(TextBox_zOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out arg.zOffset);
-			int.TryParse(TextBox_CellCount.Text, out arg.cellCount);
-			double.TryParse(TextBox_CellDist.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out arg.cellDistance);
-			arg.placeHorizontal = CheckBox_PlaceHorizontal.Checked;
-			return arg;
+			RailCellParameters cellParam = new RailCellParameters();
+			cellParam.cellName = this.ComboBox_Cells.Text;
+			double.TryParse(TextBox_StartOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out cellParam.startOffset);
+			double.TryParse(TextBox_SideOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out cellParam.sideOffset);
+			double.TryParse(TextBox_zOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out cellParam.zOffset);
+			int.TryParse(TextBox_CellCount.Text, out cellParam.cellCount);
+			double.TryParse(TextBox_CellDist.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out cellParam.cellDistance);
+			cellParam.placeHorizontal = CheckBox_PlaceHorizontal.Checked;
+			return cellParam;
 		}
 
 		private void ComboBox_Cells_SelectedIndexChanged(object sender, EventArgs e)
@@ -151,8 +151,7 @@ namespace InfraTools
 		private void TextBox_CellDist_Validating(object sender, CancelEventArgs e)
 		{
 			double value = 0;
-			string tmpStr = TextBox_CellDist.Text;
-			if (!Double.TryParse(tmpStr.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value) || value < 0)
+			if (!Double.TryParse(TextBox_CellDist.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value) || value < 0)
 			{
 				e.Cancel = true;
 				TextBox_CellDist.Focus();
@@ -170,8 +169,7 @@ namespace InfraTools
 		private void TextBox_StartOffset_Validating(object sender, CancelEventArgs e)
 		{
 			double value = 0;
-			string tmpStr = TextBox_StartOffset.Text;
-			if (!Double.TryParse(tmpStr.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value) || value < 0)
+			if (!Double.TryParse(TextBox_StartOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value) || value < 0)
 			{
 				e.Cancel = true;
 				TextBox_StartOffset.Focus();
@@ -189,8 +187,7 @@ namespace InfraTools
 		private void TextBox_SideOffset_Validating(object sender, CancelEventArgs e)
 		{
 			double value = 0;
-			string tmpStr = TextBox_SideOffset.Text;
-			if (!Double.TryParse(tmpStr.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value) || value < 0)
+			if (!Double.TryParse(TextBox_SideOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value) || value < 0)
 			{
 				e.Cancel = true;
 				TextBox_SideOffset.Focus();
@@ -207,10 +204,9 @@ namespace InfraTools
 
 		private void TextBox_zOffset_Validating(object sender, CancelEventArgs e)
 		{
-			string tmpStr = TextBox_zOffset.Text;
 			bool success;
 			double value;
-			success = Double.TryParse(tmpStr.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value);
+			success = Double.TryParse(TextBox_zOffset.Text.Replace(',', '.'), System.Globalization.NumberStyles.Float, Globals.NumberFormat, out value);
 			if (!success)
 			{
 				e.Cancel = true;
