@@ -51,18 +51,18 @@ namespace InfraTools.Tests
             Assert.Equal(w.Dir, Get<TextBox>(form, "TextBox_ExportFolder").Text);
             Assert.Equal(new[] { "Default|Design|Huvudmodell|False", "Plan|Drawing|Ritning|False", "Blad1|Sheet|Blad 1|True", "Blad2|Sheet|Blad 2|True" },
                 list.Items.Cast<ListViewItem>().Select(i => i.Text + "|" + i.SubItems[1].Text + "|" + i.SubItems[2].Text + "|" + i.Checked));
-            Directory.CreateDirectory(w.Path_("ut"));
-            Get<TextBox>(form, "TextBox_ExportFolder").Text = w.Path_("ut");
+            Directory.CreateDirectory(w.PathOf("ut"));
+            Get<TextBox>(form, "TextBox_ExportFolder").Text = w.PathOf("ut");
 
             Assert.Single(Click(Get<Button>(form, "Button_Export"), DialogResult.Cancel));
-            Assert.Empty(Directory.GetFiles(w.Path_("ut")));
+            Assert.Empty(Directory.GetFiles(w.PathOf("ut")));
 
             var shown = Click(Get<Button>(form, "Button_Export"), DialogResult.OK);
-            Assert.Equal("Exporterade 2 modeller till \n" + w.Path_("ut") + "/", shown.Last().Replace("\r", ""));
-            Assert.Equal(new[] { "Blad1" }, ModelsOf(w.Path_("ut/Blad1.dgn")));
-            Assert.Equal(new[] { "Blad2" }, ModelsOf(w.Path_("ut/Blad2.dgn")));
-            Assert.Equal(w.Path_("sample.dgn"), StandInHost.Host.ActiveFile.GetFileName());
-            Assert.Equal(new[] { "Default", "Plan", "Blad1", "Blad2" }, ModelsOf(w.Path_("sample.dgn")));
+            Assert.Equal("Exporterade 2 modeller till \n" + w.PathOf("ut") + "/", shown.Last().Replace("\r", ""));
+            Assert.Equal(new[] { "Blad1" }, ModelsOf(w.PathOf("ut/Blad1.dgn")));
+            Assert.Equal(new[] { "Blad2" }, ModelsOf(w.PathOf("ut/Blad2.dgn")));
+            Assert.Equal(w.PathOf("sample.dgn"), StandInHost.Host.ActiveFile.GetFileName());
+            Assert.Equal(new[] { "Default", "Plan", "Blad1", "Blad2" }, ModelsOf(w.PathOf("sample.dgn")));
         }
 
         [Fact]
@@ -74,11 +74,11 @@ namespace InfraTools.Tests
             foreach (ListViewItem i in list.Items) i.Checked = i.Text == "Default";
             Get<CheckBox>(form, "CheckBox_Unnest").Checked = true;
             Click(Get<Button>(form, "Button_Export"), DialogResult.OK);
-            var logical = System.Xml.Linq.XElement.Load(w.Path_("Default.dgn")).Element("model").Elements("attachment").Select(a => (string)a.Attribute("logical"));
+            var logical = System.Xml.Linq.XElement.Load(w.PathOf("Default.dgn")).Element("model").Elements("attachment").Select(a => (string)a.Attribute("logical"));
             Assert.Equal(new[] { "Grund", "Ref2", "Ledningar", "Ledningsplan" }, logical);
 
-            Get<TextBox>(form, "TextBox_ExportFolder").Text = w.Path_("saknas");
-            Assert.Equal(new[] { "Mappen " + w.Path_("saknas") + " finns inte" }, Click(Get<Button>(form, "Button_Export"), DialogResult.OK));
+            Get<TextBox>(form, "TextBox_ExportFolder").Text = w.PathOf("saknas");
+            Assert.Equal(new[] { "Mappen " + w.PathOf("saknas") + " finns inte" }, Click(Get<Button>(form, "Button_Export"), DialogResult.OK));
         }
 
         [Fact]
@@ -95,7 +95,7 @@ namespace InfraTools.Tests
             w.Keyin("INFRATOOLS UNNEST");
             Assert.Equal("Kopierade in 0 nestade referensfiler", w.LastMessage);
             w.Keyin("exit");
-            Assert.Equal(4, System.Xml.Linq.XElement.Load(w.Path_("sample.dgn")).Element("model").Elements("attachment").Count());
+            Assert.Equal(4, System.Xml.Linq.XElement.Load(w.PathOf("sample.dgn")).Element("model").Elements("attachment").Count());
         }
     }
 }

@@ -49,15 +49,15 @@ namespace InfraTools.Tests
         public void ReadPutsTheCatchAllSectionLastAndRefusesAWrongFormat()
         {
             var w = new Workspace();
-            File.WriteAllLines(w.Path_("a.dat"), new[] { "#  Description: Test", "Filter = *.dgn", "Level = *", "Filter = ref1.dgn,Plan", "Level = -Träd" });
-            var file = new LevelSettingsFile(w.Path_("a.dat"));
+            File.WriteAllLines(w.PathOf("a.dat"), new[] { "#  Description: Test", "Filter = *.dgn", "Level = *", "Filter = ref1.dgn,Plan", "Level = -Träd" });
+            var file = new LevelSettingsFile(w.PathOf("a.dat"));
             Assert.True(file.Read());
             Assert.Equal("Test", file.Description);
             Assert.Equal(new[] { "REF1.DGN", "*.DGN" }, file.Sections.Select(x => x.FileName));
             Assert.Equal("TRÄD", file.Sections[0].LevelSettingsCollection.Single().Name);
 
-            File.WriteAllLines(w.Path_("b.dat"), new[] { "Level = *" });
-            Assert.False(new LevelSettingsFile(w.Path_("b.dat")).Read());
+            File.WriteAllLines(w.PathOf("b.dat"), new[] { "Level = *" });
+            Assert.False(new LevelSettingsFile(w.PathOf("b.dat")).Read());
             Assert.EndsWith("har inte ett korrekt format", w.LastMessage);
         }
     }

@@ -13,9 +13,9 @@ namespace InfraTools.Tests
         // attachments Grund (ref1.dgn: Default, Byggnader (colour 5), Träd (off in view 1)) and Ref2 (ref2.dgn: Default, El)
         static LevelSettingsForm Open(Workspace w)
         {
-            Environment.SetEnvironmentVariable("LOCALAPPDATA", w.Path_("local"));
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", w.PathOf("local"));
             Environment.SetEnvironmentVariable("ZALLERA_LEVELS_DIR", w.Dir + "/");
-            Directory.CreateDirectory(w.Path_("local/TRVADM"));
+            Directory.CreateDirectory(w.PathOf("local/TRVADM"));
             w.Keyin("INFRATOOLS LEVELS");
             return Application.OpenForms.OfType<LevelSettingsForm>().Last();
         }
@@ -43,8 +43,8 @@ namespace InfraTools.Tests
             Assert.Equal("Välj en vy...", StandInHost.Host.Prompt);
             w.Keyin("xy=10,10");
 
-            var lines = File.ReadAllLines(w.Path_("local/TRVADM/mina.dat")).Where(l => !l.StartsWith("#") && l.Length > 0).ToArray();
-            Assert.Contains("#  Description: Mina lager", File.ReadAllLines(w.Path_("local/TRVADM/mina.dat")));
+            var lines = File.ReadAllLines(w.PathOf("local/TRVADM/mina.dat")).Where(l => !l.StartsWith("#") && l.Length > 0).ToArray();
+            Assert.Contains("#  Description: Mina lager", File.ReadAllLines(w.PathOf("local/TRVADM/mina.dat")));
             Assert.Equal(new[]
             {
                 "Filter = !,*", "Level = Default@-,-,-,-", "Level = Väg@3,2,-,-", "Level = Skyltar@0:0:255,Streckad,-,-",
@@ -62,7 +62,7 @@ namespace InfraTools.Tests
             Get<TextBox>(form, "TextBox_Description").Text = "Ny beskrivning";
             Get<Button>(form, "Button_Save").PerformClick();
             Assert.Equal("Beskrivningen uppdaterad", w.LastMessage);
-            Assert.Contains("#  Description: Ny beskrivning", File.ReadAllLines(w.Path_("local/TRVADM/mina.dat")));
+            Assert.Contains("#  Description: Ny beskrivning", File.ReadAllLines(w.PathOf("local/TRVADM/mina.dat")));
         }
 
         [Fact]
@@ -100,14 +100,14 @@ namespace InfraTools.Tests
         public void DoubleClickOpensTheFileInNotepad()
         {
             var w = new Workspace();
-            File.WriteAllText(w.Path_("notepad.exe"), "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/opened.txt\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + w.Path_("notepad.exe")).WaitForExit();
+            File.WriteAllText(w.PathOf("notepad.exe"), "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/opened.txt\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + w.PathOf("notepad.exe")).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", w.Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
             var list = Get<ListView>(Open(w), "ListView_SettingsFiles");
             list.Items[0].Selected = true;
             typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
-            for (int i = 0; i < 50 && !File.Exists(w.Path_("opened.txt")); i++) System.Threading.Thread.Sleep(100);
-            Assert.Equal(w.Dir + "/standard.dat", File.ReadAllText(w.Path_("opened.txt")).Trim());
+            for (int i = 0; i < 50 && !File.Exists(w.PathOf("opened.txt")); i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(w.Dir + "/standard.dat", File.ReadAllText(w.PathOf("opened.txt")).Trim());
         }
 
         [Fact]

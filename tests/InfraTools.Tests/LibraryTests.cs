@@ -24,8 +24,8 @@ namespace InfraTools.Tests
         public void UnitsAndCoordinates()
         {
             var w = new Workspace();
-            File.WriteAllText(w.Path_("units.dgn"), "<design uor=\"1000\" origin=\"100,200,0\"><model name=\"Default\"><element id=\"1\" type=\"Line\" points=\"0,0,0 1,0,0\" /></model></design>");
-            StandInHost.Host.Open(w.Path_("units.dgn"));
+            File.WriteAllText(w.PathOf("units.dgn"), "<design uor=\"1000\" origin=\"100,200,0\"><model name=\"Default\"><element id=\"1\" type=\"Line\" points=\"0,0,0 1,0,0\" /></model></design>");
+            StandInHost.Host.Open(w.PathOf("units.dgn"));
             AssertPoint(1100, 2200, 3000, DgnHelper.MU2UOR(new DPoint3d(1, 2, 3)));
             AssertPoint(1, 2, 3, DgnHelper.UOR2MU(new DPoint3d(1100, 2200, 3000)));
             AssertPoint(1, 2, 3, DgnHelper.FromUor(DgnHelper.ToUor(new DPoint3d(1, 2, 3))));

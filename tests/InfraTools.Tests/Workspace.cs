@@ -24,7 +24,7 @@ namespace InfraTools.Tests
             Keyin("mdl load " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InfraTools.dll"));
         }
 
-        public string Path_(string name) { return Path.Combine(Dir, name); }
+        public string PathOf(string name) { return Path.Combine(Dir, name); }
 
         public void Keyin(params string[] keyins)
         {
