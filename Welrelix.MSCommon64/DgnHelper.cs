@@ -696,7 +696,6 @@ namespace Welrelix.MSCommon64
 
         public static Bentley.DgnPlatformNET.TextBlock CreateTextBlock(string text, DPoint3d origin, Angle angle, string textStyleName)
         {
-            DgnModel model = Session.Instance.GetActiveDgnModel();
             DgnTextStyle style = DgnHelper.GetTextStyleByName(textStyleName);
             if (style == null)
             {
