@@ -35,28 +35,28 @@ namespace Bentley.DgnPlatformNET
     internal static class Xml
     {
         static readonly CultureInfo C = CultureInfo.InvariantCulture;
-        public static string S(this XElement e, string name, string def = "") { var a = e.Attribute(name); return a == null ? def : a.Value; }
-        public static double D(this XElement e, string name, double def = 0) { var a = e.Attribute(name); return a == null ? def : double.Parse(a.Value, C); }
-        public static long L(this XElement e, string name, long def = 0) { var a = e.Attribute(name); return a == null ? def : long.Parse(a.Value, C); }
-        public static bool B(this XElement e, string name, bool def = false) { var a = e.Attribute(name); return a == null ? def : bool.Parse(a.Value); }
-        public static double[] Nums(string s) { return s.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, C)).ToArray(); }
-        public static DPoint3d P(this XElement e, string name) { var n = Nums(e.S(name, "0,0,0")); return new DPoint3d(n[0], n[1], n.Length > 2 ? n[2] : 0); }
-        public static DVector3d V(this XElement e, string name) { return new DVector3d(e.P(name)); }
-        public static List<DPoint3d> Pts(string s)
+        public static string Text(this XElement e, string name, string def = "") { var a = e.Attribute(name); return a == null ? def : a.Value; }
+        public static double Number(this XElement e, string name, double def = 0) { var a = e.Attribute(name); return a == null ? def : double.Parse(a.Value, C); }
+        public static long Long(this XElement e, string name, long def = 0) { var a = e.Attribute(name); return a == null ? def : long.Parse(a.Value, C); }
+        public static bool Flag(this XElement e, string name, bool def = false) { var a = e.Attribute(name); return a == null ? def : bool.Parse(a.Value); }
+        public static double[] Numbers(string s) { return s.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, C)).ToArray(); }
+        public static DPoint3d Point(this XElement e, string name) { var n = Numbers(e.Text(name, "0,0,0")); return new DPoint3d(n[0], n[1], n.Length > 2 ? n[2] : 0); }
+        public static DVector3d Vector(this XElement e, string name) { return new DVector3d(e.Point(name)); }
+        public static List<DPoint3d> Points(string s)
         {
-            return s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p => { var n = Nums(p); return new DPoint3d(n[0], n[1], n.Length > 2 ? n[2] : 0); }).ToList();
+            return s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p => { var n = Numbers(p); return new DPoint3d(n[0], n[1], n.Length > 2 ? n[2] : 0); }).ToList();
         }
-        public static DMatrix3d M(this XElement e, string name)
+        public static DMatrix3d Matrix(this XElement e, string name)
         {
             var a = e.Attribute(name);
             if (a == null) return DMatrix3d.Identity;
-            var n = Nums(a.Value);
+            var n = Numbers(a.Value);
             return new DMatrix3d(n[0], n[1], n[2], n[3], n[4], n[5], n[6], n[7], n[8]);
         }
-        public static string F(double d) { return Math.Round(d, 9).ToString("R", C); }
-        public static string F(DPoint3d p) { return F(p.X) + "," + F(p.Y) + "," + F(p.Z); }
-        public static string F(DVector3d v) { return F(new DPoint3d(v.X, v.Y, v.Z)); }
-        public static string F(DMatrix3d m) { return string.Join(" ", Enumerable.Range(0, 9).Select(i => F(m[i / 3, i % 3]))); }
+        public static string Format(double d) { return Math.Round(d, 9).ToString("R", C); }
+        public static string Format(DPoint3d p) { return Format(p.X) + "," + Format(p.Y) + "," + Format(p.Z); }
+        public static string Format(DVector3d v) { return Format(new DPoint3d(v.X, v.Y, v.Z)); }
+        public static string Format(DMatrix3d m) { return string.Join(" ", Enumerable.Range(0, 9).Select(i => Format(m[i / 3, i % 3]))); }
     }
 
     /// <summary>One element as stored in a model.</summary>
@@ -122,20 +122,20 @@ namespace Bentley.DgnPlatformNET
         {
             var d = new ElementData
             {
-                Id = e.L("id"),
-                Type = (MSElementType)Enum.Parse(typeof(MSElementType), e.S("type")),
-                Level = (int)e.L("level", 1),
-                Color = (uint)e.L("color"),
-                Weight = (uint)e.L("weight"),
-                Style = (int)e.L("style"),
-                Points = Xml.Pts(e.S("points")),
-                Name = e.S("name", e.S("text")),
-                Origin = e.P("origin"),
-                Matrix = e.M("matrix"),
+                Id = e.Long("id"),
+                Type = (MSElementType)Enum.Parse(typeof(MSElementType), e.Text("type")),
+                Level = (int)e.Long("level", 1),
+                Color = (uint)e.Long("color"),
+                Weight = (uint)e.Long("weight"),
+                Style = (int)e.Long("style"),
+                Points = Xml.Points(e.Text("points")),
+                Name = e.Text("name", e.Text("text")),
+                Origin = e.Point("origin"),
+                Matrix = e.Matrix("matrix"),
                 Children = e.Elements("element").Select(FromXml).ToList(),
             };
             if (d.Type == MSElementType.Arc)
-                d.Arc = new DEllipse3d { Center = e.P("center"), Vector0 = e.V("v0"), Vector90 = e.V("v90"), Start = Angle.FromDegrees(e.D("start")), Sweep = Angle.FromDegrees(e.D("sweep", 360)) };
+                d.Arc = new DEllipse3d { Center = e.Point("center"), Vector0 = e.Vector("v0"), Vector90 = e.Vector("v90"), Start = Angle.FromDegrees(e.Number("start")), Sweep = Angle.FromDegrees(e.Number("sweep", 360)) };
             return d;
         }
 
@@ -143,12 +143,12 @@ namespace Bentley.DgnPlatformNET
         {
             var e = new XElement("element", new XAttribute("id", Id), new XAttribute("type", Type), new XAttribute("level", Level),
                 new XAttribute("color", Color), new XAttribute("weight", Weight), new XAttribute("style", Style));
-            if (Points.Count > 0 && Type != MSElementType.Text) e.Add(new XAttribute("points", string.Join(" ", Points.Select(Xml.F))));
+            if (Points.Count > 0 && Type != MSElementType.Text) e.Add(new XAttribute("points", string.Join(" ", Points.Select(Xml.Format))));
             if (Type == MSElementType.Arc)
-                e.Add(new XAttribute("center", Xml.F(Arc.Center)), new XAttribute("v0", Xml.F(Arc.Vector0)), new XAttribute("v90", Xml.F(Arc.Vector90)),
-                      new XAttribute("start", Xml.F(Arc.Start.Degrees)), new XAttribute("sweep", Xml.F(Arc.Sweep.Degrees)));
+                e.Add(new XAttribute("center", Xml.Format(Arc.Center)), new XAttribute("v0", Xml.Format(Arc.Vector0)), new XAttribute("v90", Xml.Format(Arc.Vector90)),
+                      new XAttribute("start", Xml.Format(Arc.Start.Degrees)), new XAttribute("sweep", Xml.Format(Arc.Sweep.Degrees)));
             if (Type == MSElementType.CellHeader || Type == MSElementType.Text)
-                e.Add(new XAttribute(Type == MSElementType.Text ? "text" : "name", Name), new XAttribute("origin", Xml.F(Origin)), new XAttribute("matrix", Xml.F(Matrix)));
+                e.Add(new XAttribute(Type == MSElementType.Text ? "text" : "name", Name), new XAttribute("origin", Xml.Format(Origin)), new XAttribute("matrix", Xml.Format(Matrix)));
             e.Add(Children.Select(c => c.ToXml()));
             return e;
         }
@@ -172,19 +172,19 @@ namespace Bentley.DgnPlatformNET
 
         public static ViewData FromXml(XElement e)
         {
-            var v = new ViewData { Number = (int)e.L("number", 1), Origin = e.P("origin"), Delta = e.P("delta"), Rotation = e.M("matrix") };
+            var v = new ViewData { Number = (int)e.Long("number", 1), Origin = e.Point("origin"), Delta = e.Point("delta"), Rotation = e.Matrix("matrix") };
             foreach (var l in e.Elements("levels"))
             {
-                string key = l.Attribute("attachment") != null ? "attachment:" + l.S("attachment") : "model:" + l.S("model");
-                v.OffFor(key).UnionWith(Xml.Nums(l.S("off")).Select(x => (int)x));
+                string key = l.Attribute("attachment") != null ? "attachment:" + l.Text("attachment") : "model:" + l.Text("model");
+                v.OffFor(key).UnionWith(Xml.Numbers(l.Text("off")).Select(x => (int)x));
             }
             return v;
         }
 
         public XElement ToXml()
         {
-            return new XElement("view", new XAttribute("number", Number), new XAttribute("origin", Xml.F(Origin)),
-                new XAttribute("delta", Xml.F(Delta)), new XAttribute("matrix", Xml.F(Rotation)),
+            return new XElement("view", new XAttribute("number", Number), new XAttribute("origin", Xml.Format(Origin)),
+                new XAttribute("delta", Xml.Format(Delta)), new XAttribute("matrix", Xml.Format(Rotation)),
                 Off.Where(o => o.Value.Count > 0).Select(o => new XElement("levels",
                     new XAttribute(o.Key.Substring(0, o.Key.IndexOf(':')), o.Key.Substring(o.Key.IndexOf(':') + 1)),
                     new XAttribute("off", string.Join(" ", o.Value.OrderBy(x => x))))));

@@ -157,22 +157,22 @@ namespace Bentley.DgnPlatformNET
             var f = new DgnFile
             {
                 FileName = Path.GetFullPath(path),
-                Uor = x.D("uor", 1),
-                MetresPerMaster = x.D("unit", 1),
-                GlobalOrigin = x.P("origin"),
-                ActiveModelName = x.S("activeModel", null),
-                ActiveView = (int)x.L("activeView", 1),
-                ActiveLevel = (int)x.L("activeLevel", 1),
+                Uor = x.Number("uor", 1),
+                MetresPerMaster = x.Number("unit", 1),
+                GlobalOrigin = x.Point("origin"),
+                ActiveModelName = x.Text("activeModel", null),
+                ActiveView = (int)x.Long("activeView", 1),
+                ActiveLevel = (int)x.Long("activeLevel", 1),
                 Fence = x.Element("fence"),
                 Templates = x.Elements("template").ToList(),
             };
             f.Levels = FileLevelCache.FromXml(f, x);
-            f.LineStyles = x.Elements("lineStyle").Select(e => Tuple.Create((int)e.L("number"), e.S("name"))).ToList();
-            f.TextStyles = x.Elements("textStyle").Select(e => new DgnTextStyle { Name = e.S("name") }).ToList();
+            f.LineStyles = x.Elements("lineStyle").Select(e => Tuple.Create((int)e.Long("number"), e.Text("name"))).ToList();
+            f.TextStyles = x.Elements("textStyle").Select(e => new DgnTextStyle { Name = e.Text("name") }).ToList();
             foreach (var c in x.Elements("color"))
             {
-                var n = Xml.Nums(c.S("rgb"));
-                f.Colors[(int)c.L("index")] = System.Drawing.Color.FromArgb((int)n[0], (int)n[1], (int)n[2]);
+                var n = Xml.Numbers(c.Text("rgb"));
+                f.Colors[(int)c.Long("index")] = System.Drawing.Color.FromArgb((int)n[0], (int)n[1], (int)n[2]);
             }
             f.Models = x.Elements("model").Select(m => DgnModel.FromXml(f, m)).ToList();
             f.Views = x.Elements("view").Select(ViewData.FromXml).ToList();
@@ -183,8 +183,8 @@ namespace Bentley.DgnPlatformNET
 
         internal void Save(string path)
         {
-            var x = new XElement("design", new XAttribute("uor", Xml.F(Uor)), new XAttribute("unit", Xml.F(MetresPerMaster)),
-                new XAttribute("origin", Xml.F(GlobalOrigin)), new XAttribute("activeModel", ActiveModel == null ? "" : ActiveModel.ModelName),
+            var x = new XElement("design", new XAttribute("uor", Xml.Format(Uor)), new XAttribute("unit", Xml.Format(MetresPerMaster)),
+                new XAttribute("origin", Xml.Format(GlobalOrigin)), new XAttribute("activeModel", ActiveModel == null ? "" : ActiveModel.ModelName),
                 new XAttribute("activeView", ActiveView), new XAttribute("activeLevel", ActiveLevel));
             x.Add(Levels.ToXml());
             x.Add(LineStyles.Select(s => new XElement("lineStyle", new XAttribute("number", s.Item1), new XAttribute("name", s.Item2))));
@@ -282,10 +282,10 @@ namespace Bentley.DgnPlatformNET
             var m = new DgnModel
             {
                 File = f,
-                Id = (int)x.L("id", f.Models.Count),
-                ModelName = x.S("name", "Default"),
-                Type = (DgnModelType)Enum.Parse(typeof(DgnModelType), x.S("type", "Design").Replace("Design", "Normal")),
-                Description = x.S("description"),
+                Id = (int)x.Long("id", f.Models.Count),
+                ModelName = x.Text("name", "Default"),
+                Type = (DgnModelType)Enum.Parse(typeof(DgnModelType), x.Text("type", "Design").Replace("Design", "Normal")),
+                Description = x.Text("description"),
                 Store = x.Elements("element").Select(ElementData.FromXml).ToList(),
             };
             m.Attachments = x.Elements("attachment").Select(a => DgnAttachment.FromXml(m, a)).ToList();
@@ -353,11 +353,11 @@ namespace Bentley.DgnPlatformNET
             var a = new DgnAttachment
             {
                 Parent = parent,
-                AttachFileName = x.S("file"),
-                AttachModelName = x.S("model", "Default"),
-                LogicalName = x.S("logical"),
-                AttachDescription = x.S("description"),
-                IsDisplayed = x.B("displayed", true),
+                AttachFileName = x.Text("file"),
+                AttachModelName = x.Text("model", "Default"),
+                LogicalName = x.Text("logical"),
+                AttachDescription = x.Text("description"),
+                IsDisplayed = x.Flag("displayed", true),
             };
             a.Levels = FileLevelCache.FromXml(null, x);
             a.Attachments = x.Elements("attachment").Select(n => FromXml(a, n)).ToList();
@@ -412,15 +412,15 @@ namespace Bentley.DgnPlatformNET
             c.Handles = x.Elements("level").Select(l => new LevelHandle
             {
                 Cache = c,
-                Id = (int)l.L("id"),
-                Name = l.S("name"),
-                Display = l.B("display", true),
-                Color = (uint)l.L("color"),
-                OverrideColorOn = l.B("colorOn"),
-                Style = (int)l.L("style"),
-                OverrideLineStyleOn = l.B("styleOn"),
-                OverrideWeight = (uint)l.L("weight"),
-                OverrideWeightOn = l.B("weightOn"),
+                Id = (int)l.Long("id"),
+                Name = l.Text("name"),
+                Display = l.Flag("display", true),
+                Color = (uint)l.Long("color"),
+                OverrideColorOn = l.Flag("colorOn"),
+                Style = (int)l.Long("style"),
+                OverrideLineStyleOn = l.Flag("styleOn"),
+                OverrideWeight = (uint)l.Long("weight"),
+                OverrideWeightOn = l.Flag("weightOn"),
             }).ToList();
             return c;
         }
@@ -634,8 +634,8 @@ namespace Bentley.DgnPlatformNET
         static XElement Fence { get { return StandIn.ActiveFile.Fence; } }
         public static bool IsFenceActive { get { return Fence != null; } }
         public static bool IsDefinedByElem { get { return Fence != null && Fence.Attribute("element") != null; } }
-        public static Element GetFenceElement() { return StandIn.ActiveModel.FindElementById((ElementId)Fence.L("element")); }
-        public static DPoint3d[] GetFencePoints() { return Xml.Pts(Fence.S("points")).ToArray(); }
+        public static Element GetFenceElement() { return StandIn.ActiveModel.FindElementById((ElementId)Fence.Long("element")); }
+        public static DPoint3d[] GetFencePoints() { return Xml.Points(Fence.Text("points")).ToArray(); }
     }
 
     // ---------------------------------------------------------------- views

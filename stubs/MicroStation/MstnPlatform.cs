@@ -152,7 +152,7 @@ namespace Bentley.MstnPlatformNET.XDataTree
     {
         public static ElementTemplateNode FindByPath(string path, DgnFile file)
         {
-            var t = file.Templates.FirstOrDefault(x => x.S("name") == path);
+            var t = file.Templates.FirstOrDefault(x => x.Text("name") == path);
             return t == null ? null : new ElementTemplateNode { Data = t };
         }
     }
@@ -163,9 +163,9 @@ namespace Bentley.MstnPlatformNET.XDataTree
         public static bool ApplyTemplateDefaultsToElement(ref Element element, XDataTreeNode template, bool addReference)
         {
             var t = template.Data;
-            if (t.Attribute("level") != null) element.Data.Level = (int)t.L("level");
-            if (t.Attribute("color") != null) element.Data.Color = (uint)t.L("color");
-            if (t.Attribute("weight") != null) element.Data.Weight = (uint)t.L("weight");
+            if (t.Attribute("level") != null) element.Data.Level = (int)t.Long("level");
+            if (t.Attribute("color") != null) element.Data.Color = (uint)t.Long("color");
+            if (t.Attribute("weight") != null) element.Data.Weight = (uint)t.Long("weight");
             return true;
         }
     }
